@@ -13,7 +13,7 @@ namespace LobbyReactions.UI
         internal static WheelOpen OnKeyDown(bool stoodDown, bool typing, WheelKeyVerdict verdict, ReactRefusal refusal)
         {
             if (stoodDown || typing) return WheelOpen.Nothing;
-            if (verdict != WheelKeyVerdict.TakeIt) return WheelOpen.KeyRefused;
+            if (verdict != WheelKeyVerdict.Usable) return WheelOpen.KeyRefused;
             if (refusal != ReactRefusal.NotReady) return WheelOpen.Opens;
             return WheelOpen.NotReady;
         }

@@ -681,7 +681,7 @@ namespace LobbyReactions.UI
             hubSince = now;
 
             hubImage.enabled = false;
-            hubLabel.enabled = look.Shows == HubShows.Title || look.Shows == HubShows.Name;
+            hubLabel.enabled = look.Shows == HubShows.Idle || look.Shows == HubShows.Name;
             countdownLabel.enabled = look.Shows == HubShows.Countdown;
             refusalLabel.enabled = look.Shows == HubShows.Refusal;
 

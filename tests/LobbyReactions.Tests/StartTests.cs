@@ -1,0 +1,22 @@
+using System.Linq;
+using BepInEx.Logging;
+using LobbyReactions.Net;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+namespace LobbyReactions.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartingBindsTheConfigPatchesTheGameAndInstallsTheWire()
+        {
+            Lobby.Start();
+            Assert.NotNull(WireClient.Instance);
+            Assert.Equal(KeyCode.G, ModConfig.WheelKey.Value);
+            Assert.Contains(ManualLogSource.Lines, l => l.StartsWith("[Info   :LobbyReactions] Language guess for Auto"));
+            Assert.Contains(RoomHost.Raised, e => ((object[])e.Content)[1] as string == Wire.Hello);
+        }
+    }
+}
