@@ -85,12 +85,19 @@ namespace LobbyReactions.UI
 
         private static Texture2D Load(string resource, int size)
         {
-            if (loaded.TryGetValue(resource, out Texture2D known))
+            if (!loaded.TryGetValue(resource, out Texture2D texture))
             {
-                return known;
+                string unread = Read(resource, out byte[] png);
+                loaded[resource] = texture = Decode(resource, png, size, unread);
             }
+            return texture;
+        }
+
+        /// <summary>The bytes as a texture, or null with one warning when they are unread or refused.</summary>
+        internal static Texture2D Decode(string resource, byte[] png, int size, string unread = null)
+        {
+            string refusal = unread ?? PngHeader.Refusal(png, size);
             Texture2D texture = null;
-            string refusal = Read(resource, out byte[] png) ?? PngHeader.Refusal(png, size);
             if (refusal == null)
             {
                 texture = new Texture2D(2, 2) { name = resource, hideFlags = HideFlags.HideAndDontSave };
@@ -104,7 +111,6 @@ namespace LobbyReactions.UI
             {
                 Plugin.Logger.LogWarning($"Reactions: {resource} {refusal} - refused");
             }
-            loaded[resource] = texture;
             return texture;
         }
 
