@@ -42,6 +42,30 @@ namespace LobbyReactions.Tests
             Host.RunFrame();
         }
 
+        // A fresh session: the plug-in started, the config at its defaults, SharePermissions with
+        // no moderators, language or hotkeys, no key held, the lobby page up and the room joined anew.
+        internal static void Fresh()
+        {
+            Start();
+            ModConfig.WheelKey.Value = KeyCode.G;
+            ModConfig.WhoCanReact.Value = UI.ReactionsMode.Everyone;
+            ModConfig.ShowReactions.Value = true;
+            ModConfig.Sounds.Value = true;
+            ModConfig.ReactionSounds.Value = true;
+            ModConfig.StickersAtOnce.Value = 8;
+            ModConfig.UiLanguage.Value = Core.LanguageSetting.Auto;
+            SharePermissions.SharePermissionsApi.Moderators.Clear();
+            SharePermissions.SharePermissionsApi.TakenHotkeys.Clear();
+            SharePermissions.SharePermissionsApi.UiLanguage = "";
+            foreach (KeyCode key in new[] { KeyCode.G, KeyCode.Mouse0, KeyCode.Mouse1 })
+            {
+                Host.Release(key);
+            }
+            OnLobbyPage();
+            RoomHost.Join(Local, Local, Peer);
+            Host.RunFrame();
+        }
+
         internal static MenuPlayerListed Listed(int actor, float y)
         {
             var listed = new GameObject("Player " + actor, typeof(RectTransform)).AddComponent<MenuPlayerListed>();
