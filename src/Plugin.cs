@@ -26,6 +26,7 @@ namespace LobbyReactions
             Reactions.PlaySound = ReactionSounds.Play;
             new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
             ReactionWheel.Init();
+            ReactionStage.Init();
         }
 
         // The wire and the live reactions are ticked once a frame.
