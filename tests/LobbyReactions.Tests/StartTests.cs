@@ -1,5 +1,6 @@
 using System.Linq;
 using BepInEx.Logging;
+using HarmonyLib;
 using LobbyReactions.Net;
 using Photon.Pun;
 using UnityEngine;
@@ -16,6 +17,9 @@ namespace LobbyReactions.Tests
             Assert.NotNull(WireClient.Instance);
             Assert.Equal(KeyCode.G, ModConfig.WheelKey.Value);
             Assert.Contains(ManualLogSource.Lines, l => l.StartsWith("[Info   :LobbyReactions] Language guess for Auto"));
+            Assert.Equal(new[] { "MenuButton.HoldTimer", "MenuButton.HoverLogic", "MenuButton.OnSelect", "NetworkConnect.OnDisconnected",
+                    "NetworkConnect.Start", "NetworkManager.OnDisconnected", "SemiFunc.UIMouseHover", "SteamManager.OpenProfile" },
+                Harmony.GetAllPatchedMethods().Select(m => m.DeclaringType.Name + "." + m.Name).OrderBy(n => n, System.StringComparer.Ordinal));
             Assert.Contains(RoomHost.Raised, e => ((object[])e.Content)[1] as string == Wire.Hello);
         }
     }
