@@ -63,7 +63,7 @@ namespace LobbyReactions.Tests
             public static string UiLanguage = "ru";
             public static bool LocalIsModerator => true;
             public static bool IsModeratorActor(int actor) => actor == 2;
-            public static bool IsHotkeyTaken(int key) => true;
+            public static bool IsHotkeyTaken(ConsoleKey key) => true;
         }
 
         public static class ThrowingApi

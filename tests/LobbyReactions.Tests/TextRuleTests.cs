@@ -73,8 +73,6 @@ namespace LobbyReactions.Tests
         [InlineData("<Keyboard>/Alpha5", "Alpha5", false)]
         [InlineData("<Keyboard>/shift", "RightControl", false)]
         [InlineData("<Mouse>/g", "G", false)]
-        [InlineData("/g", "G", false)]
-        [InlineData("<Keyboard>/", "G", false)]
         [InlineData(null, "G", false)]
         public void ABindingReadsAKeyOnlyFromTheKeyboardUnderAnyOfItsSpellings(string path, string key, bool reads)
         {

@@ -130,6 +130,7 @@ namespace LobbyReactions.Tests
             flip.Advance(FlipTimeline.TurnMs);
             Assert.Equal(1, flip.Face(2));
             Assert.Equal(0, flip.Face(3));
+            Assert.Equal(56 / 65f, flip.Turn(3), 4);
             Assert.Equal(1f, flip.Turn(2));
             // The last slot, four steps round, is due at 36 ms, flat again at 166 ms and at rest 200 ms later.
             flip.Advance(365);
