@@ -214,9 +214,6 @@ public class InputManager : MonoBehaviour
 
     public int GetMovementBindingIndex(MovementDirection direction) =>
         movement.ContainsKey(direction) ? (int)direction + 1 : -1;
-
-    // The host's side: the player rebinds an action in the game's settings.
-    public void Rebind(InputKey key, string path) => keys[key] = path;
 }
 
 public class AudioManager : MonoBehaviour

@@ -38,12 +38,9 @@ namespace TMPro
         public UnityEngine.TextCore.FaceInfo faceInfo { get; set; }
         public List<TMP_Character> characterTable { get; } = new List<TMP_Character>();
 
-        // The host's side: the font the asset was made from.
-        public Font sourceFont { get; private set; }
-
         public static TMP_FontAsset CreateFontAsset(Font font)
         {
-            return font == null ? null : new TMP_FontAsset { sourceFont = font, name = font.name };
+            return font == null ? null : new TMP_FontAsset { name = font.name };
         }
 
         // Every character is taken: no glyphs are rasterised here.
