@@ -1,7 +1,10 @@
+using System.IO;
 using System.Linq;
 using LobbyReactions;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,8 +28,15 @@ namespace LobbyReactions.Tests
             {
                 return;
             }
-            // BepInEx has loaded SharePermissions beside the mod.
+            // BepInEx has loaded SharePermissions and MenuLib beside the mod.
             _ = typeof(SharePermissions.SharePermissionsApi).Assembly;
+            _ = typeof(MenuLib.MonoBehaviors.REPOInputStringSystem).Assembly;
+            // The game selected en-US and saved it, on a German system.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "LobbyReactions.Tests");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "CurrentLocale.es3"), "");
+            LocalizationSettings.SelectedLocale = new Locale { Identifier = new LocaleIdentifier("en-US") };
+            Application.systemLanguage = SystemLanguage.German;
             Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
             Menu = new GameObject("Menu").AddComponent<MenuManager>();

@@ -16,7 +16,8 @@ namespace LobbyReactions.Tests
             Lobby.Start();
             Assert.NotNull(WireClient.Instance);
             Assert.Equal(KeyCode.G, ModConfig.WheelKey.Value);
-            Assert.Contains(ManualLogSource.Lines, l => l.StartsWith("[Info   :LobbyReactions] Language guess for Auto"));
+            // The game's saved en-US wins over the German system.
+            Assert.Contains("[Info   :LobbyReactions] Language guess for Auto: English", ManualLogSource.Lines);
             Assert.Equal(new[] { "MenuButton.HoldTimer", "MenuButton.HoverLogic", "MenuButton.OnSelect", "NetworkConnect.OnDisconnected",
                     "NetworkConnect.Start", "NetworkManager.OnDisconnected", "SemiFunc.UIMouseHover", "SteamManager.OpenProfile" },
                 Harmony.GetAllPatchedMethods().Select(m => m.DeclaringType.Name + "." + m.Name).OrderBy(n => n, System.StringComparer.Ordinal));

@@ -43,6 +43,7 @@ namespace LobbyReactions.Tests
             Application.isFocused = true;
             Lobby.Menu.textInputActive = false;
             ChatManager.instance.chatActive = false;
+            MenuLib.MonoBehaviors.REPOInputStringSystem.hasAnyFocus = false;
             ModConfig.WheelKey.Value = KeyCode.G;
             Host.Release(KeyCode.G);
             Host.MoveMouse(960f, 540f);
@@ -54,6 +55,7 @@ namespace LobbyReactions.Tests
         [InlineData("leave the lobby", false)]
         [InlineData("type in the menu", false)]
         [InlineData("chat", false)]
+        [InlineData("type in a MenuLib field", false)]
         [InlineData("lose focus", false)]
         [InlineData("change the key", false)]
         public void TheKeyOpensTheWheelAndItCloses(string how, bool opensAgain)
@@ -70,6 +72,7 @@ namespace LobbyReactions.Tests
                 case "leave the lobby": Lobby.Menu.currentMenuPageIndex = MenuPageIndex.Main; break;
                 case "type in the menu": Lobby.Menu.textInputActive = true; break;
                 case "chat": ChatManager.instance.chatActive = true; break;
+                case "type in a MenuLib field": MenuLib.MonoBehaviors.REPOInputStringSystem.hasAnyFocus = true; break;
                 case "lose focus": Application.isFocused = false; break;
                 case "change the key": ModConfig.WheelKey.Value = KeyCode.H; break;
             }
