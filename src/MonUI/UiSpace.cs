@@ -32,10 +32,8 @@ namespace LobbyReactions.UI
         private static void Scales(float screenW, float screenH, float hudW, float hudH,
                                     out float kx, out float ky)
         {
-            float aspect = hudW / hudH;
-            float stretch = hudW * aspect / hudH;
-            kx = hudH * Factor / screenW * hudW * stretch;
-            ky = hudH * Factor / screenH * hudH * aspect;
+            kx = hudW * Factor / screenW;
+            ky = hudH * Factor / screenH;
         }
     }
 }

@@ -139,5 +139,13 @@ namespace LobbyReactions.Tests
             Assert.True(flip.Settled);
             Assert.Equal(1, flip.Face(1));
         }
+
+        [Fact]
+        public void AViewportPositionScalesByTheHudToScreenRatioOnEachAxis()
+        {
+            UiSpace.UiFromViewport(960f, 540f, 1920f, 1080f, 960f, 540f, out float ux, out float uy);
+            Assert.Equal(480f * UiSpace.Factor, ux, 3);
+            Assert.Equal(270f * UiSpace.Factor, uy, 3);
+        }
     }
 }
