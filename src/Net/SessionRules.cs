@@ -17,7 +17,7 @@ namespace LobbyReactions.Net
         internal bool HelloOwed { get; private set; }
 
         internal ReactionsCore.LiveTable Live { get; } = new ReactionsCore.LiveTable();
-        internal ReactionsCore.Budget LocalBudget { get; private set; } = new ReactionsCore.Budget(4.25);
+        internal ReactionsCore.Budget LocalBudget { get; private set; } = new ReactionsCore.Budget(ReactionsCore.Budget.ClientRefillSeconds);
         internal ModePacer Pacer { get; } = new ModePacer();
 
         // Counts, for the session log.
@@ -123,7 +123,7 @@ namespace LobbyReactions.Net
             budgets.Clear();
             Live.Clear();
             ModeHeard = null;
-            LocalBudget = LobbyReactions.UI.ReactionsCore.Budget.AtJoin(now, 4.25);
+            LocalBudget = LobbyReactions.UI.ReactionsCore.Budget.AtJoin(now, ReactionsCore.Budget.ClientRefillSeconds);
             Pacer.Reset();
             HelloOwed = false;
         }

@@ -79,7 +79,7 @@ namespace LobbyReactions.UI
             get
             {
                 for (int slot = 0; slot < Count; slot++)
-                    if (face[slot] != Target || turn[slot] > 0 || !double.IsNaN(due[slot]) || SinceLanding(slot) < 0.2f)
+                    if (face[slot] != Target || turn[slot] > 0 || !double.IsNaN(due[slot]) || SinceLanding(slot) < ReactionWheelLayout.SpringSeconds)
                         return false;
                 return true;
             }
@@ -125,7 +125,8 @@ namespace LobbyReactions.UI
 
         internal int Face(int index) { return face[index]; }
         internal float Turn(int index) { return (float)turn[index]; }
-        internal float Land(int index) { return ReactionWheelLayout.SpringOffset(SinceLanding(index), 0.18f, 5f, 0.2f); }
+        internal float Land(int index) { return ReactionWheelLayout.SpringOffset(SinceLanding(index),
+            ReactionWheelLayout.SpringAmount, ReactionWheelLayout.SpringFrequency, ReactionWheelLayout.SpringSeconds); }
 
         private float SinceLanding(int i) { return (float)((now - landed[i]) / 1000.0); }
 

@@ -321,9 +321,9 @@ internal static class ReactionBubbleLayout
             float room = i <= lastOpen ? Math.Min(clear[i], Room(out_x[i], out_y[i], dx, dy, body2)) : clear[i];
             float t2u = Math.Max(t1, Math.Min(t1 + tu * Math.Max(0f, along - ShadowSoftness), room));
             float t2d = Math.Max(t1, Math.Min(t1 + tu * Math.Max(0f, along), room));
-            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, ShadowAlpha * Clamp01(along / ShadowSoftness), 0);
-            AddVertex(mesh, out_x[i] + dx * t2u, out_y[i] + dy * t2u, InkRgb, ShadowAlpha * Clamp01((along - (t2u - t1) / tu) / ShadowSoftness), 0);
-            AddVertex(mesh, out_x[i] + dx * t2d, out_y[i] + dy * t2d, InkRgb, 0f, 0);
+            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, ShadowAlpha * Clamp01(along / ShadowSoftness), BubbleMesh.ShadowLayer);
+            AddVertex(mesh, out_x[i] + dx * t2u, out_y[i] + dy * t2u, InkRgb, ShadowAlpha * Clamp01((along - (t2u - t1) / tu) / ShadowSoftness), BubbleMesh.ShadowLayer);
+            AddVertex(mesh, out_x[i] + dx * t2d, out_y[i] + dy * t2d, InkRgb, 0f, BubbleMesh.ShadowLayer);
         }
         Bands(mesh, firstInk, n, 3);
 
@@ -334,10 +334,10 @@ internal static class ReactionBubbleLayout
             float dx = dir_x[i], dy = dir_y[i];
             float t1 = Math.Min(rOut[i] * Keyline, clear[i]);
             float fade = Math.Min(rOut[i] * (Keyline + EdgeFeather), clear[i]);
-            AddVertex(mesh, out_x[i] - dx * rInn[i] * EdgeFeather, out_y[i] - dy * rInn[i] * EdgeFeather, InkRgb, 0f, 1);
-            AddVertex(mesh, out_x[i], out_y[i], InkRgb, 1f, 1);
-            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, 1f, 1);
-            AddVertex(mesh, out_x[i] + dx * fade, out_y[i] + dy * fade, InkRgb, 0f, 1);
+            AddVertex(mesh, out_x[i] - dx * rInn[i] * EdgeFeather, out_y[i] - dy * rInn[i] * EdgeFeather, InkRgb, 0f, BubbleMesh.InkLayer);
+            AddVertex(mesh, out_x[i], out_y[i], InkRgb, 1f, BubbleMesh.InkLayer);
+            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, 1f, BubbleMesh.InkLayer);
+            AddVertex(mesh, out_x[i] + dx * fade, out_y[i] + dy * fade, InkRgb, 0f, BubbleMesh.InkLayer);
         }
         Bands(mesh, firstInk, n, 4);
 
@@ -346,11 +346,11 @@ internal static class ReactionBubbleLayout
         for (int i = 0; i < n; i++)
         {
             float t = Math.Min(rOut[i] * EdgeFeather, clear[i]);
-            AddVertex(mesh, out_x[i], out_y[i], FillRgb, FillAlpha, 2);
-            AddVertex(mesh, out_x[i] + dir_x[i] * t, out_y[i] + dir_y[i] * t, FillRgb, 0f, 2);
+            AddVertex(mesh, out_x[i], out_y[i], FillRgb, FillAlpha, BubbleMesh.FillLayer);
+            AddVertex(mesh, out_x[i] + dir_x[i] * t, out_y[i] + dir_y[i] * t, FillRgb, 0f, BubbleMesh.FillLayer);
         }
         Bands(mesh, firstFill, n, 2);
-        int center = AddVertex(mesh, (left + right) / 2f, (down + up) / 2f, FillRgb, FillAlpha, 2);
+        int center = AddVertex(mesh, (left + right) / 2f, (down + up) / 2f, FillRgb, FillAlpha, BubbleMesh.FillLayer);
         if (mouth < 0)
             for (int i = 0; i < n; i++)
                 AddTriangle(mesh, center, firstFill + 2 * i, firstFill + 2 * ((i + 1) % n));

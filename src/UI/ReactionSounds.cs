@@ -118,7 +118,7 @@ internal static class ReactionSounds
         {
             using var stream = typeof(ReactionSounds).Assembly
                 .GetManifestResourceStream(ReactionResources.Sound(id));
-            if (stream == null || stream.Length > 8L * 1024 * 1024) return false;
+            if (stream == null || stream.Length > WavPcm.MaxBytes) return false;
             var bytes = new byte[stream.Length];
             var done = 0;
             while (done < bytes.Length)

@@ -163,7 +163,7 @@ namespace LobbyReactions.UI
 
             Canvas canvas = root.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            canvas.sortingOrder = 110;
+            canvas.sortingOrder = ModStyle.ReactionWheelSortingOrder;
             canvas.enabled = false;
 
             CanvasScaler scaler = root.AddComponent<CanvasScaler>();
@@ -241,7 +241,7 @@ namespace LobbyReactions.UI
 
             // A spent local budget greys the wheel just as a refusal does.
             bool spent = !Reactions.LocalBudget.CanTake(now);
-            bool greyed = (int)refusal != 0 || spent;
+            bool greyed = refusal != ReactRefusal.None || spent;
 
             Vector2 offset = PointerOffset();
             bool leftDown = Input.GetMouseButtonDown(0) && !released;
@@ -494,7 +494,7 @@ namespace LobbyReactions.UI
             }
 
             bool shareTaken = SharePermissionsBridge.IsHotkeyTaken(notedKey);
-            if (HotkeyRules.EffectiveWheelKey((int)notedKey, shareTaken) != 0)
+            if (HotkeyRules.EffectiveWheelKey((int)notedKey, shareTaken) != HotkeyRules.None)
             {
                 return;
             }
@@ -582,7 +582,7 @@ namespace LobbyReactions.UI
         /// <summary>Restyles only what changed: tiles on the slot, the hub on the slot or the refusal.</summary>
         private void Restyle(ReactRefusal refusal, bool spent, float now)
         {
-            bool greyed = (int)refusal != 0 || spent;
+            bool greyed = refusal != ReactRefusal.None || spent;
             bool hoverChanged = hovered != styledHover || greyed != styledGrey;
             bool changed = hoverChanged || currentPage != styledPage
                 || refusal != styledRefusal || spent != styledSpent;
@@ -596,7 +596,7 @@ namespace LobbyReactions.UI
             {
                 RestyleTiles(greyed);
 
-                hubShape.RoleColors[1] = Rgb(greyed ? 0x969696 : 0xF0F0F0);
+                hubShape.RoleColors[(int)ShapeRole.Rim] = Rgb(greyed ? ReactionWheelLayout.GreyRimRgb : ReactionWheelLayout.RimRgb);
                 hubShape.SetVerticesDirty();
             }
 
@@ -608,7 +608,7 @@ namespace LobbyReactions.UI
 
             // While a reaction is spent, the countdown and the plate's sweep follow the budget,
             // each updated only on a change.
-            if ((int)refusal == 0 && spent)
+            if (refusal == ReactRefusal.None && spent)
             {
                 ReactionsCore.Budget budget = Reactions.LocalBudget;
                 int remaining = Mathf.CeilToInt(budget.SecondsUntilNext(now));
@@ -618,7 +618,7 @@ namespace LobbyReactions.UI
                     countdownLabel.text = remaining.ToString(CultureInfo.InvariantCulture);
                 }
 
-                float fraction = Mathf.Round(budget.NextFraction(now) * 168f) / 168f;
+                float fraction = Mathf.Round(budget.NextFraction(now) * ReactionWheelLayout.RefillWidth) / ReactionWheelLayout.RefillWidth;
                 if (fraction != shownRefill)
                 {
                     shownRefill = fraction;
@@ -646,9 +646,9 @@ namespace LobbyReactions.UI
                     {
                         tile.Styled = true;
                         tile.Colors = colors;
-                        tile.Shape.RoleColors[1] = Rgb(colors.Rim);
-                        tile.Shape.RoleColors[3] = Rgb(colors.Lip);
-                        tile.Shape.RoleColors[2] = Rgb(colors.Plate);
+                        tile.Shape.RoleColors[(int)ShapeRole.Rim] = Rgb(colors.Rim);
+                        tile.Shape.RoleColors[(int)ShapeRole.Lip] = Rgb(colors.Lip);
+                        tile.Shape.RoleColors[(int)ShapeRole.Plate] = Rgb(colors.Plate);
                         tile.Shape.SetVerticesDirty();
                         tile.Image.color = new Color(1, 1, 1, colors.StickerAlpha);
                     }
@@ -722,17 +722,17 @@ namespace LobbyReactions.UI
             {
                 bool lit = ReactionWheelLayout.CoinLit(i, currentPage);
                 WheelShapeGraphic coin = coins[i];
-                coin.RoleColors[1] = Rgb(lit ? 0xFFFFFF : 0x969696);
-                coin.RoleColors[9] = Rgb(!lit ? 0x3C3C40
-                    : greyed ? 0x6E6E72 : 0xC85A00);
-                coin.RoleColors[10] = Rgb(!lit ? 0x5E5E5E
-                    : greyed ? 0xAAAAAE : 0xFF8E00);
+                coin.RoleColors[(int)ShapeRole.Rim] = Rgb(lit ? ReactionWheelLayout.CoinOnRimRgb : ReactionWheelLayout.CoinOffRimRgb);
+                coin.RoleColors[(int)ShapeRole.Ring] = Rgb(!lit ? ReactionWheelLayout.CoinOffRingRgb
+                    : greyed ? ReactionWheelLayout.CoinGreyRingRgb : ReactionWheelLayout.CoinOnRingRgb);
+                coin.RoleColors[(int)ShapeRole.Face] = Rgb(!lit ? ReactionWheelLayout.CoinOffFaceRgb
+                    : greyed ? ReactionWheelLayout.CoinGreyFaceRgb : ReactionWheelLayout.CoinOnFaceRgb);
                 coin.SetVerticesDirty();
-                coinLabels[i].color = Rgb(lit ? 0x000000 : 0x1E1E20);
+                coinLabels[i].color = Rgb(lit ? ReactionWheelLayout.CoinOnNumberRgb : ReactionWheelLayout.CoinOffNumberRgb);
             }
 
             titleLabel.text = PageTitle(currentPage).ToUpperInvariant();
-            titleLabel.color = Rgb(greyed ? 0x7F7F7F : 0xC9E9E6);
+            titleLabel.color = Rgb(greyed ? 0x7F7F7F : ReactionWheelLayout.TitleRgb);
         }
 
         /// <summary>Each page is named for what its reactions are, because that is what the player scrolls for.</summary>
@@ -838,7 +838,7 @@ namespace LobbyReactions.UI
                 if (brightness != glyphFlash[button])
                 {
                     glyphFlash[button] = brightness;
-                    glyphs[button].RoleColors[7] = Rgb(ReactionWheelLayout.Mix(0x7F7F7F, 0xFF8C00, brightness));
+                    glyphs[button].RoleColors[(int)ShapeRole.Accent] = Rgb(ReactionWheelLayout.Mix(ReactionWheelLayout.GlyphRgb, ReactionWheelLayout.ClickRgb, brightness));
                     glyphs[button].SetVerticesDirty();
                 }
             }
@@ -1069,7 +1069,7 @@ namespace LobbyReactions.UI
             shade.transform.SetParent(groupRect, false);
             Image backdrop = shade.AddComponent<Image>();
             backdrop.raycastTarget = false;
-            backdrop.color = new Color(0f, 0f, 0f, 0.20f);
+            backdrop.color = new Color(0f, 0f, 0f, ModStyle.ReactionWheelBackdropAlpha);
             Stretch(backdrop.rectTransform);
 
             ring = NewRect(groupRect, "Ring");
@@ -1095,10 +1095,10 @@ namespace LobbyReactions.UI
                     tile.Root = tile.Shape.rectTransform;
 
                     tile.Icon = NewRect(tile.Root, "Icon");
-                    tile.Icon.anchoredPosition = new Vector2(0f, -1f);
+                    tile.Icon.anchoredPosition = new Vector2(0f, ReactionWheelLayout.IconLocalY);
                     tile.Icon.localRotation = Quaternion.Euler(0f, 0f,
                         ReactionWheelLayout.CentreDegrees(size, slot));
-                    tile.Icon.sizeDelta = Vector2.one * 92f;
+                    tile.Icon.sizeDelta = Vector2.one * ReactionWheelLayout.IconSize;
                     tile.Image = tile.Icon.gameObject.AddComponent<RawImage>();
                     tile.Image.raycastTarget = false;
                     // Shown once its icon has loaded.
@@ -1111,18 +1111,18 @@ namespace LobbyReactions.UI
             }
 
             hubShape = NewShape(ring, "Hub", ReactionWheelLayout.HubLayers());
-            hubShape.RoleColors[2] = Rgb(0x141519);
-            hubShape.RoleColors[1] = Rgb(0xF0F0F0);
+            hubShape.RoleColors[(int)ShapeRole.Plate] = Rgb(ReactionWheelLayout.PlateRgb);
+            hubShape.RoleColors[(int)ShapeRole.Rim] = Rgb(ReactionWheelLayout.RimRgb);
 
             beam = NewShape(ring, "Beam", Array.Empty<ShapeLayer>());
-            beam.RoleColors[4] = Rgb(0xFF8E00);
-            beam.RoleColors[5] = Rgb(0xFF8E00);
-            beam.RoleColors[6] = Rgb(0xFFC46A);
+            beam.RoleColors[(int)ShapeRole.Beam] = Rgb(ReactionWheelLayout.BeamRgb);
+            beam.RoleColors[(int)ShapeRole.Glow] = Rgb(ReactionWheelLayout.BeamRgb);
+            beam.RoleColors[(int)ShapeRole.BeamCore] = Rgb(ReactionWheelLayout.BeamCoreRgb);
             beam.enabled = false;
 
             held = NewRect(ring, "Held");
             RectTransform sticker = NewRect(held, "Held icon");
-            sticker.anchoredPosition = new Vector2(0f, -1f);
+            sticker.anchoredPosition = new Vector2(0f, ReactionWheelLayout.IconLocalY);
             sticker.sizeDelta = Vector2.one * 103.04f;
             heldImage = sticker.gameObject.AddComponent<RawImage>();
             heldImage.raycastTarget = false;
@@ -1130,34 +1130,34 @@ namespace LobbyReactions.UI
             held.gameObject.SetActive(false);
 
             RectTransform face = NewRect(ring, "Hub icon");
-            face.anchoredPosition = new Vector2(0f, 18f);
-            face.sizeDelta = Vector2.one * 120f;
+            face.anchoredPosition = new Vector2(0f, ReactionWheelLayout.HubPreviewY);
+            face.sizeDelta = Vector2.one * ReactionWheelLayout.HubPreviewSize;
             hubImage = face.gameObject.AddComponent<RawImage>();
             hubImage.raycastTarget = false;
             hubImage.enabled = false;
 
             plate = NewShape(ring, "Name plate", ReactionWheelLayout.PlateLayers(PlateStill));
-            plate.RoleColors[7] = Rgb(0xFF8E00);
+            plate.RoleColors[(int)ShapeRole.Accent] = Rgb(0xFF8E00);
             shownRefill = PlateStill;
 
-            hubLabel = NewLabel(ring, "Hub label", 28f, 172f,
-                new Vector2(0f, -71f));
+            hubLabel = NewLabel(ring, "Hub label", ReactionWheelLayout.NameFontSize, ReactionWheelLayout.NameWidth,
+                new Vector2(0f, ReactionWheelLayout.NameY));
             hubLabel.text = Loc.T("Reactions").ToUpperInvariant();
-            hubLabel.color = Rgb(0x7F7F7F);
+            hubLabel.color = Rgb(ReactionWheelLayout.IdleNameRgb);
 
-            countdownLabel = NewLabel(ring, "Countdown", 84f,
-                172f, new Vector2(0f, 10f));
-            countdownLabel.color = Rgb(0xFFFFFF);
+            countdownLabel = NewLabel(ring, "Countdown", ReactionWheelLayout.CountdownFontSize,
+                ReactionWheelLayout.NameWidth, new Vector2(0f, ReactionWheelLayout.CountdownY));
+            countdownLabel.color = Rgb(ReactionWheelLayout.NameRgb);
             countdownLabel.enabled = false;
 
-            refusalLabel = NewWrappingLabel(ring, "Refusal", 26f, 16f,
-                new Vector2(172f, 120f),
-                new Vector2(0f, -22f));
-            refusalLabel.color = Rgb(0xFFFFFF);
+            refusalLabel = NewWrappingLabel(ring, "Refusal", ReactionWheelLayout.RefusalFontSize, ReactionWheelLayout.RefusalFontSizeMin,
+                new Vector2(ReactionWheelLayout.RefusalTextWidth, ReactionWheelLayout.RefusalTextHeight),
+                new Vector2(0f, ReactionWheelLayout.RefusalTextY));
+            refusalLabel.color = Rgb(ReactionWheelLayout.RefusalRgb);
             refusalLabel.enabled = false;
 
             RectTransform marker = NewRect(ring, "Page marker");
-            marker.anchoredPosition = new Vector2(0f, -394f);
+            marker.anchoredPosition = new Vector2(0f, ReactionWheelLayout.MarkerY);
 
             int pages = ReactionsCore.PageCount;
             for (int p = 0; p < pages; p++)
@@ -1165,8 +1165,8 @@ namespace LobbyReactions.UI
                 float x = ReactionWheelLayout.CoinX(p, pages);
                 coins[p] = NewShape(marker, "Coin " + (p + 1).ToString(CultureInfo.InvariantCulture), ReactionWheelLayout.CoinLayers());
                 coins[p].rectTransform.anchoredPosition = new Vector2(x, 0f);
-                coinLabels[p] = NewLabel(marker, "Coin number", 30f, 64f,
-                    new Vector2(x, -2f));
+                coinLabels[p] = NewLabel(marker, "Coin number", ReactionWheelLayout.CoinFontSize, ReactionWheelLayout.CoinPitch,
+                    new Vector2(x, ReactionWheelLayout.CoinNumberDy));
                 coinLabels[p].text = (p + 1).ToString(CultureInfo.InvariantCulture);
             }
 
@@ -1175,14 +1175,14 @@ namespace LobbyReactions.UI
                 WheelShapeGraphic glyph = NewShape(marker,
                     button == 0 ? "Left button" : "Right button",
                     ReactionWheelLayout.GlyphLayers(button == 0 ? -1 : 1, pages));
-                glyph.RoleColors[8] = Rgb(0x202024);
-                glyph.RoleColors[7] = Rgb(0x7F7F7F);
+                glyph.RoleColors[(int)ShapeRole.Body] = Rgb(ReactionWheelLayout.GlyphBodyRgb);
+                glyph.RoleColors[(int)ShapeRole.Accent] = Rgb(ReactionWheelLayout.GlyphRgb);
                 glyphs[button] = glyph;
                 glyphFlash[button] = 0f;
             }
 
-            titleLabel = NewLabel(marker, "Page title", 26f, 320f,
-                new Vector2(0f, -44f));
+            titleLabel = NewLabel(marker, "Page title", ReactionWheelLayout.TitleFontSize, ReactionWheelLayout.TitleWidth,
+                new Vector2(0f, ReactionWheelLayout.TitleDy));
 
             timeline = new FlipTimeline(ReactionsCore.Pages[currentPage].Count, currentPage,
                 Time.unscaledTime * 1000d);
@@ -1219,7 +1219,7 @@ namespace LobbyReactions.UI
             WheelShapeGraphic graphic = rect.gameObject.AddComponent<WheelShapeGraphic>();
             graphic.Layers = layers;
             graphic.raycastTarget = false;
-            graphic.RoleColors[0] = Rgb(0x000000);
+            graphic.RoleColors[(int)ShapeRole.Ink] = Rgb(ReactionWheelLayout.InkRgb);
             graphic.SetVerticesDirty();
             return graphic;
         }

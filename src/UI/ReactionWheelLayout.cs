@@ -252,10 +252,10 @@ internal static class ReactionWheelLayout
     internal static float HoverPitch(int count, int index)
     {
         var (_, down) = Polar(IconRadius, CentreDegrees(count, index));
-        return 0.5f + ArcStepDegrees * Clamp01((540f + down) / 1080f);
+        return 0.5f + 1.5f * Clamp01((540f + down) / 1080f);
     }
 
-    internal static float FlipPitch(int direction) => direction >= 0 ? 1f : MouseScale;
+    internal static float FlipPitch(int direction) => direction >= 0 ? 1f : 0.8f;
 
     internal static float CoinX(int coin, int pages) => (coin - (pages - 1) / 2f) * CoinPitch;
     internal static bool CoinLit(int coin, int shown) => coin == shown;

@@ -12,7 +12,7 @@ namespace LobbyReactions.UI
         internal ShapeLayer[] Layers = Array.Empty<ShapeLayer>();
 
         // Colour per layer role, tinted by the graphic's own colour.
-        internal readonly Color[] RoleColors = new Color[11];
+        internal readonly Color[] RoleColors = new Color[ReactionWheelLayout.RoleCount];
 
         protected override void OnPopulateMesh(VertexHelper vh)
         {

@@ -21,7 +21,7 @@ internal static class HelloCommand
 			return;
 		}
 		var raised = WireClient.SendTo(ReceiverGroup.All, Wire.Hello,
-			Wire.HelloArgs("1.0.1"));
+			Wire.HelloArgs(Plugin.Version));
 		// Only a real send settles it; otherwise the next tick tries again.
 		if (!raised)
 		{
@@ -39,7 +39,7 @@ internal static class HelloCommand
 	/// </summary>
 	internal static void SendTo(int actor)
 	{
-		WireClient.SendToActor(actor, Wire.Hello, Wire.HelloArgs("1.0.1"));
+		WireClient.SendToActor(actor, Wire.Hello, Wire.HelloArgs(Plugin.Version));
 	}
 
 	/// <summary>A Hello heard: the sender's capability is noted, and a master answers another client's Hello with its mode.</summary>
