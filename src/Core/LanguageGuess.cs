@@ -9,7 +9,7 @@ namespace LobbyReactions.Core
 
         // A game locale code ("ru", "pt-BR", "es-MX") to one of our languages by its primary subtag,
         // case-insensitive. Null for anything else.
-        internal static Core.Language? FromLocaleCode(string code)
+        internal static Language? FromLocaleCode(string code)
         {
             if (string.IsNullOrEmpty(code))
             {
@@ -18,13 +18,13 @@ namespace LobbyReactions.Core
 
             switch (PrimarySubtag(code))
             {
-                case "ru": return Core.Language.Russian;
-                case "es": return Core.Language.Spanish;
-                case "it": return Core.Language.Italian;
-                case "pt": return Core.Language.Portuguese;
-                case "ja": return Core.Language.Japanese;
-                case "de": return Core.Language.German;
-                case "fr": return Core.Language.French;
+                case "ru": return Language.Russian;
+                case "es": return Language.Spanish;
+                case "it": return Language.Italian;
+                case "pt": return Language.Portuguese;
+                case "ja": return Language.Japanese;
+                case "de": return Language.German;
+                case "fr": return Language.French;
                 default: return null; // none of our languages
             }
         }
@@ -39,50 +39,50 @@ namespace LobbyReactions.Core
         // The game's locale mapped into our set. A recognised code wins; an English code only counts
         // when the player saved a locale in the game - otherwise it is just the game's default and the
         // system language decides.
-        internal static Core.Language? FromGameLocale(string code, bool savedInGame)
+        internal static Language? FromGameLocale(string code, bool savedInGame)
         {
-            Core.Language? known = FromLocaleCode(code);
+            Language? known = FromLocaleCode(code);
             if (known.HasValue)
             {
                 return known;
             }
 
             return savedInGame && !string.IsNullOrEmpty(code) && PrimarySubtag(code) == "en"
-                ? Core.Language.English
-                : (Core.Language?)null;
+                ? Language.English
+                : (Language?)null;
         }
 
         // The language ShareWatch reports. Same mapping, but an English code counts as well.
-        internal static Core.Language? FromBridgeCode(string code)
+        internal static Language? FromBridgeCode(string code)
         {
             if (string.IsNullOrEmpty(code))
             {
                 return null;
             }
-            return PrimarySubtag(code) == "en" ? Core.Language.English : FromLocaleCode(code);
+            return PrimarySubtag(code) == "en" ? Language.English : FromLocaleCode(code);
         }
 
         // The MENU language, which the player chose. Null for Auto.
-        internal static Core.Language? FromSetting(LanguageSetting setting)
+        internal static Language? FromSetting(LanguageSetting setting)
         {
             switch (setting)
             {
-                case LanguageSetting.English: return Core.Language.English;
-                case LanguageSetting.Russian: return Core.Language.Russian;
-                case LanguageSetting.Spanish: return Core.Language.Spanish;
-                case LanguageSetting.Italian: return Core.Language.Italian;
-                case LanguageSetting.Portuguese: return Core.Language.Portuguese;
-                case LanguageSetting.Japanese: return Core.Language.Japanese;
-                case LanguageSetting.German: return Core.Language.German;
-                case LanguageSetting.French: return Core.Language.French;
+                case LanguageSetting.English: return Language.English;
+                case LanguageSetting.Russian: return Language.Russian;
+                case LanguageSetting.Spanish: return Language.Spanish;
+                case LanguageSetting.Italian: return Language.Italian;
+                case LanguageSetting.Portuguese: return Language.Portuguese;
+                case LanguageSetting.Japanese: return Language.Japanese;
+                case LanguageSetting.German: return Language.German;
+                case LanguageSetting.French: return Language.French;
                 default: return null; // Auto
             }
         }
 
         // Menu first, ShareWatch second, guess last.
-        internal static Core.Language Resolve(LanguageSetting setting, string bridgeCode, Core.Language guess)
+        internal static Language Resolve(LanguageSetting setting, string bridgeCode, Language guess)
         {
-            Core.Language? menu = FromSetting(setting);
+            Language? menu = FromSetting(setting);
             if (menu.HasValue)
             {
                 return menu.Value;

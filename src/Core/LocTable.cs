@@ -5,22 +5,22 @@ namespace LobbyReactions.Core
     // Translation tables keyed by the English string; English itself has no table.
     internal static class LocTable
     {
-        internal static IReadOnlyDictionary<string, string> Table(Core.Language lang)
+        internal static IReadOnlyDictionary<string, string> Table(Language lang)
         {
             switch (lang)
             {
-                case Core.Language.Russian: return Russian;
-                case Core.Language.Spanish: return Spanish;
-                case Core.Language.Italian: return Italian;
-                case Core.Language.Portuguese: return Portuguese;
-                case Core.Language.Japanese: return Japanese;
-                case Core.Language.German: return German;
-                case Core.Language.French: return French;
+                case Language.Russian: return Russian;
+                case Language.Spanish: return Spanish;
+                case Language.Italian: return Italian;
+                case Language.Portuguese: return Portuguese;
+                case Language.Japanese: return Japanese;
+                case Language.German: return German;
+                case Language.French: return French;
                 default: return null;
             }
         }
 
-        internal static string Lookup(string english, Core.Language lang)
+        internal static string Lookup(string english, Language lang)
         {
             if (string.IsNullOrEmpty(english)) { return ""; }
             IReadOnlyDictionary<string, string> table = Table(lang);

@@ -14,7 +14,7 @@ namespace LobbyReactions.Core
         private const string SettingsTypeName = "UnityEngine.Localization.Settings.LocalizationSettings";
         private const string SavedLocaleFileName = "CurrentLocale.es3";
 
-        internal static Core.Language Guess { get; private set; }
+        internal static Language Guess { get; private set; }
 
         // Resolved once, on the first call.
         private static bool done;
@@ -30,7 +30,7 @@ namespace LobbyReactions.Core
             try
             {
                 // Game locale first; system language when it maps to nothing.
-                Core.Language? guessed = LanguageGuess.FromGameLocale(TryGetGameLocaleCode(), GameLocaleSaved());
+                Language? guessed = LanguageGuess.FromGameLocale(TryGetGameLocaleCode(), GameLocaleSaved());
                 Guess = guessed ?? FromSystem();
                 Plugin.Logger.LogInfo($"Language guess for Auto: {Guess}");
             }
@@ -40,18 +40,18 @@ namespace LobbyReactions.Core
             }
         }
 
-        private static Core.Language FromSystem()
+        private static Language FromSystem()
         {
             switch (Application.systemLanguage)
             {
-                case SystemLanguage.Russian: return Core.Language.Russian;
-                case SystemLanguage.Spanish: return Core.Language.Spanish;
-                case SystemLanguage.Italian: return Core.Language.Italian;
-                case SystemLanguage.Portuguese: return Core.Language.Portuguese;
-                case SystemLanguage.Japanese: return Core.Language.Japanese;
-                case SystemLanguage.German: return Core.Language.German;
-                case SystemLanguage.French: return Core.Language.French;
-                default: return Core.Language.English;
+                case SystemLanguage.Russian: return Language.Russian;
+                case SystemLanguage.Spanish: return Language.Spanish;
+                case SystemLanguage.Italian: return Language.Italian;
+                case SystemLanguage.Portuguese: return Language.Portuguese;
+                case SystemLanguage.Japanese: return Language.Japanese;
+                case SystemLanguage.German: return Language.German;
+                case SystemLanguage.French: return Language.French;
+                default: return Language.English;
             }
         }
 

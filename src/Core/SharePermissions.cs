@@ -29,7 +29,7 @@ namespace LobbyReactions.Core
         // default, as if ShareWatch were not there.
         internal bool Failed { get; private set; }
         internal string FailedMember { get; private set; }
-        internal System.Exception Failure { get; private set; }
+        internal Exception Failure { get; private set; }
 
         internal static SharePermissionsApiBinding Bind(Type api, out string missing)
         {

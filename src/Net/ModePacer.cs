@@ -10,7 +10,7 @@ namespace LobbyReactions.Net
     {
         internal const float MinIntervalSeconds = 1f;
 
-        private System.Nullable<LobbyReactions.UI.ReactionsMode> lastSent;
+        private ReactionsMode? lastSent;
         private float lastSentAt = float.NegativeInfinity;
         private bool asked;
         private readonly HashSet<int> lastModerators = new HashSet<int>();

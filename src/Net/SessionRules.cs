@@ -13,7 +13,7 @@ namespace LobbyReactions.Net
         // HashSet, not List: membership is tested per candidate.
         private readonly HashSet<int> moderators = new HashSet<int>();
         private readonly ReactionsCore.SenderBudgets budgets = new ReactionsCore.SenderBudgets();
-        internal LobbyReactions.UI.ReactionsMode? ModeHeard { get; private set; }
+        internal ReactionsMode? ModeHeard { get; private set; }
         internal bool HelloOwed { get; private set; }
 
         internal ReactionsCore.LiveTable Live { get; } = new ReactionsCore.LiveTable();
@@ -69,19 +69,19 @@ namespace LobbyReactions.Net
 
         internal bool IsUser(int actor) { return users.Contains(actor); }
 
-        internal void HearMode(LobbyReactions.UI.ReactionsMode mode,
+        internal void HearMode(ReactionsMode mode,
                                IEnumerable<int> named = null)
         {
             ModeHeard = mode;
             moderators.Clear();
-            if (mode != LobbyReactions.UI.ReactionsMode.HostAndModerators || named == null) return;
+            if (mode != ReactionsMode.HostAndModerators || named == null) return;
             foreach (int actor in named) if (actor > 0) moderators.Add(actor);
         }
 
         internal bool HeardModerator(int actor) { return moderators.Contains(actor); }
 
-        internal LobbyReactions.UI.ReactionsMode ModeFor(bool localIsHost,
-                                    LobbyReactions.UI.ReactionsMode ownMode, int masterActor)
+        internal ReactionsMode ModeFor(bool localIsHost,
+                                    ReactionsMode ownMode, int masterActor)
         {
             // Only a client defers: to the heard mode, or until heard, Off
             // under a host that uses the mod and Everyone under any other.
@@ -99,10 +99,10 @@ namespace LobbyReactions.Net
 
         // The whole receive gate, sender's budget included.
         internal bool TakeSticker(int sender, bool listed, int localActor,
-                                   LobbyReactions.UI.ReactionsMode mode, bool senderIsHost,
+                                   ReactionsMode mode, bool senderIsHost,
                                    bool senderIsModerator, string id, float now)
         {
-            return LobbyReactions.UI.ReactionsCore.ReceiverAccepts(mode, sender, localActor, senderIsHost, senderIsModerator, id)
+            return ReactionsCore.ReceiverAccepts(mode, sender, localActor, senderIsHost, senderIsModerator, id)
                    && TryCharge(sender, listed, now);
         }
 
@@ -123,7 +123,7 @@ namespace LobbyReactions.Net
             budgets.Clear();
             Live.Clear();
             ModeHeard = null;
-            LocalBudget = LobbyReactions.UI.ReactionsCore.Budget.AtJoin(now, ReactionsCore.Budget.ClientRefillSeconds);
+            LocalBudget = ReactionsCore.Budget.AtJoin(now, ReactionsCore.Budget.ClientRefillSeconds);
             Pacer.Reset();
             HelloOwed = false;
         }
@@ -140,10 +140,10 @@ namespace LobbyReactions.Net
         internal void HelloSent() { HelloOwed = false; }
 
         internal ReactRefusal Refusal(bool inRoom, bool isHost,
-                                       LobbyReactions.UI.ReactionsMode ownMode, int localActor, int masterActor, bool bridgeModerator = false)
+                                       ReactionsMode ownMode, int localActor, int masterActor, bool bridgeModerator = false)
         {
             if (!inRoom) return ReactRefusal.NotReady;
-            LobbyReactions.UI.ReactionsMode mode = ModeFor(isHost, ownMode, masterActor);
+            ReactionsMode mode = ModeFor(isHost, ownMode, masterActor);
             // A host never consults its heard moderators. Through a host the
             // bridge's verdict counts; otherwise the heard moderator list.
             bool admin = !isHost

@@ -180,7 +180,7 @@ internal static class Wire
 	internal static WireError Parse(object customData, out string command, out object[] args)
 	{
 		command = "";
-		args = System.Array.Empty<object>();
+		args = Array.Empty<object>();
 
 		if (customData is not object[] data)
 		{

@@ -247,7 +247,7 @@ internal sealed class WireClient : IOnEventCallback, IInRoomCallbacks, IMatchmak
 	}
 
 	/// <summary>No friend list is fetched, so this never fires; declared only to satisfy the interface.</summary>
-	public void OnFriendListUpdate(System.Collections.Generic.List<FriendInfo> friendList)
+	public void OnFriendListUpdate(List<FriendInfo> friendList)
 	{
 	}
 

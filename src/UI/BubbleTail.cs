@@ -1,5 +1,3 @@
-using LobbyReactions.UI;
-
 namespace LobbyReactions.UI;
 
 /// <summary>The bubble's tail: two bowed walls from the body to one tip.</summary>

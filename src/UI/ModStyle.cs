@@ -32,8 +32,7 @@ namespace LobbyReactions.UI
         {
             label.enableWordWrapping = false;
             label.overflowMode = TMPro.TextOverflowModes.Ellipsis;
-            ((TMPro.TMP_Text)label).margin = new Vector4(0f, -((TMPro.TMP_Text)label).fontSize,
-                                                         0f, -((TMPro.TMP_Text)label).fontSize);
+            label.margin = new Vector4(0f, -label.fontSize, 0f, -label.fontSize);
         }
     }
 }

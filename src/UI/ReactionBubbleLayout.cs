@@ -1,5 +1,4 @@
 using System;
-using LobbyReactions.UI;
 
 namespace LobbyReactions.UI;
 

@@ -103,8 +103,7 @@ internal static class ReactionsCore
         var step = 360.0 / count;
         var degrees = System.Math.Atan2(dx, dy) * (180.0 / System.Math.PI);
         if (degrees < 0) degrees += 360;
-        var slice = (int)System.Math.Floor((degrees + step / 2) / step) % count;
-        return slice;
+        return (int)System.Math.Floor((degrees + step / 2) / step) % count;
     }
 
     internal static int FlipPage(int page, int delta)
@@ -238,7 +237,7 @@ internal static class ReactionsCore
     // One budget per sender, keyed by actor number. A sender noted at join starts empty.
     internal sealed class SenderBudgets
     {
-        private readonly System.Collections.Generic.Dictionary<int, Budget> budgets = new();
+        private readonly Dictionary<int, Budget> budgets = new();
 
         internal int Count => budgets.Count;
 
