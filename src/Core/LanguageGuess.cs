@@ -52,7 +52,7 @@ namespace LobbyReactions.Core
                 : (Language?)null;
         }
 
-        // The language ShareWatch reports. Same mapping, but an English code counts as well.
+        // The language SharePermissions reports. Same mapping, but an English code counts as well.
         internal static Language? FromBridgeCode(string code)
         {
             if (string.IsNullOrEmpty(code))
@@ -79,7 +79,7 @@ namespace LobbyReactions.Core
             }
         }
 
-        // Menu first, ShareWatch second, guess last.
+        // Menu first, SharePermissions second, guess last.
         internal static Language Resolve(LanguageSetting setting, string bridgeCode, Language guess)
         {
             Language? menu = FromSetting(setting);

@@ -76,10 +76,10 @@ namespace LobbyReactions.Core
             try
             {
                 var settings = FindType(SettingsTypeName);
-                object localeSelector = settings?.GetProperty("SelectedLocale",
+                object locale = settings?.GetProperty("SelectedLocale",
                     BindingFlags.Static | BindingFlags.Public)?.GetValue(null);
-                object identifier = localeSelector?.GetType().GetProperty("Identifier",
-                    BindingFlags.Instance | BindingFlags.Public)?.GetValue(localeSelector);
+                object identifier = locale?.GetType().GetProperty("Identifier",
+                    BindingFlags.Instance | BindingFlags.Public)?.GetValue(locale);
                 return identifier?.GetType().GetProperty("Code",
                     BindingFlags.Instance | BindingFlags.Public)?.GetValue(identifier) as string;
             }

@@ -3,10 +3,10 @@ namespace LobbyReactions.Core
     using System;
     using System.Reflection;
 
-    // Optional handshake with ShareWatch's SharePermissions surface. Every member is located by its string
+    // Optional handshake with SharePermissions' API. Every member is located by its string
     // name, and the hotkey parameter type is matched by its full name, so no member is referenced at
-    // compile time and a missing one cannot fail to load. This only READS from ShareWatch: it stays silent
-    // whenever ShareWatch is absent, too old, or unable to answer.
+    // compile time and a missing one cannot fail to load. This only READS from SharePermissions: it stays silent
+    // whenever SharePermissions is absent, too old, or unable to answer.
     internal sealed class SharePermissionsApiBinding
     {
         private readonly Func<int, bool> isModeratorActor;
@@ -25,8 +25,8 @@ namespace LobbyReactions.Core
             this.keyCodeType = keyCodeType;
         }
 
-        // Set the first time a call into ShareWatch throws. After that every call answers with its
-        // default, as if ShareWatch were not there.
+        // Set the first time a call into SharePermissions throws. After that every call answers with its
+        // default, as if SharePermissions were not there.
         internal bool Failed { get; private set; }
         internal string FailedMember { get; private set; }
         internal Exception Failure { get; private set; }
@@ -54,7 +54,7 @@ namespace LobbyReactions.Core
                 Func<string> uiLanguage = Getter<string>(api, "UiLanguage");
                 if (uiLanguage == null) { return null; }
 
-                // The KeyCode overload: ShareWatch knows every shortcut it has taken, so the decision
+                // The KeyCode overload: SharePermissions knows every shortcut it has taken, so the decision
                 // whether a key collides belongs there.
                 missing = "IsHotkeyTaken";
                 MethodInfo isHotkeyTakenMethod = null;
@@ -79,7 +79,7 @@ namespace LobbyReactions.Core
             }
         }
 
-        // A property getter, or a static field such as ShareWatch's `public static string UiLanguage`.
+        // A property getter, or a static field such as SharePermissions' `public static string UiLanguage`.
         // Returns null when the member cannot be bridged, so the caller fails closed.
         private static Func<T> Getter<T>(Type api, string name)
         {

@@ -146,9 +146,9 @@ namespace LobbyReactions.Net
             ReactionsMode mode = ModeFor(isHost, ownMode, masterActor);
             // A host never consults its heard moderators. Through a host the
             // bridge's verdict counts; otherwise the heard moderator list.
-            bool admin = !isHost
+            bool moderator = !isHost
                 && (ThroughHost(isHost, masterActor) ? bridgeModerator : HeardModerator(localActor));
-            return ReactionsCore.MayReact(mode, isHost, admin) ? ReactRefusal.None
+            return ReactionsCore.MayReact(mode, isHost, moderator) ? ReactRefusal.None
                  : mode == ReactionsMode.HostAndModerators ? ReactRefusal.TeamOnly
                  : mode == ReactionsMode.HostOnly ? ReactRefusal.HostOnly
                  : ReactRefusal.Off;

@@ -82,18 +82,18 @@ internal static class Wire
 	private const int CommandIndex = 1;
 
 	/// <summary>The fewest elements any command has: its protocol's number and its name, args optional.</summary>
-	private const int MinArgs = 2;
+	private const int MinElements = 2;
 
 	/// <summary>The element a command's args start at.</summary>
 	private const int ArgsStart = 2;
 
 	/// <summary>The fewest args a Hello carrying features has.</summary>
-	private const int SecondArg = 3;
+	private const int FeaturedHelloArgs = 3;
 
 	/// <summary>What we serialize: the protocol's number, then the command, then its args.</summary>
 	internal static object[] Build(string command, params object[] args)
 	{
-		var data = new object[MinArgs + args.Length];
+		var data = new object[MinElements + args.Length];
 		data[ProtocolIndex] = Protocol;
 		data[CommandIndex] = command;
 		args.CopyTo(data, ArgsStart);
@@ -117,7 +117,7 @@ internal static class Wire
 	/// </summary>
 	internal static bool HelloSendsStickers(object[] helloArgs)
 	{
-		if (helloArgs.Length < SecondArg || helloArgs[SecondArg - 1] is not string features)
+		if (helloArgs.Length < FeaturedHelloArgs || helloArgs[FeaturedHelloArgs - 1] is not string features)
 		{
 			return false;
 		}
@@ -202,7 +202,7 @@ internal static class Wire
 			return WireError.NewerProtocol;
 		}
 
-		if (data.Length < MinArgs)
+		if (data.Length < MinElements)
 		{
 			return WireError.TooShort;
 		}
@@ -343,13 +343,13 @@ internal static class Wire
 		if (mode == ReactionsMode.HostAndModerators)
 		{
 			var seen = new HashSet<int>();
-			foreach (var id in moderators)
+			foreach (var actor in moderators)
 			{
-				if (id <= 0 || !seen.Add(id))
+				if (actor <= 0 || !seen.Add(actor))
 				{
 					continue;
 				}
-				var text = id.ToString(CultureInfo.InvariantCulture);
+				var text = actor.ToString(CultureInfo.InvariantCulture);
 				if (joined.Length + (joined.Length > 0 ? 1 : 0) + text.Length > MaxStringLength)
 				{
 					break;
@@ -376,10 +376,10 @@ internal static class Wire
 		}
 		foreach (var part in list.Split(','))
 		{
-			if (int.TryParse(part.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var id)
-				&& id > 0 && !moderators.Contains(id))
+			if (int.TryParse(part.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var actor)
+				&& actor > 0 && !moderators.Contains(actor))
 			{
-				moderators.Add(id);
+				moderators.Add(actor);
 			}
 		}
 		return moderators;

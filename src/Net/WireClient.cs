@@ -6,7 +6,6 @@ using LobbyReactions.Net.Commands;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using EventHash = ExitGames.Client.Photon.Hashtable;
 
 namespace LobbyReactions.Net;
 
@@ -181,9 +180,9 @@ internal sealed class WireClient : IOnEventCallback, IInRoomCallbacks, IMatchmak
 			return;
 		}
 
-		var authors = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
+		var player = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
 		var fromSelf = sender == LocalActor;
-		if (!Wire.Accepts(command, authors != null, authors != null && authors.IsMasterClient, fromSelf,
+		if (!Wire.Accepts(command, player != null, player != null && player.IsMasterClient, fromSelf,
 			PhotonNetwork.IsMasterClient))
 		{
 			return;
@@ -322,11 +321,11 @@ internal sealed class WireClient : IOnEventCallback, IInRoomCallbacks, IMatchmak
 		}
 	}
 
-	public void OnRoomPropertiesUpdate(EventHash propertiesThatChanged)
+	public void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged)
 	{
 	}
 
-	public void OnPlayerPropertiesUpdate(Player targetPlayer, EventHash changedProps)
+	public void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps)
 	{
 	}
 }

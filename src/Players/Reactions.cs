@@ -50,12 +50,12 @@ namespace LobbyReactions.Players
         {
             bool host = PhotonNetwork.IsMasterClient;
             int master = WireClient.MasterActor;
-            bool admin = Session.ModeHeard == ReactionsMode.HostAndModerators
+            bool bridgeModerator = Session.ModeHeard == ReactionsMode.HostAndModerators
                          && Session.ThroughHost(host, master)
                          && SharePermissionsBridge.LocalIsModerator;
             return Session.Refusal(WireClient.InRoom, host,
                                     ModeCommand.HostMode, LocalActor,
-                                    master, admin);
+                                    master, bridgeModerator);
         }
 
         // The entry's own words: the shortcut's one job is to say why

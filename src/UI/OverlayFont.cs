@@ -166,19 +166,19 @@ namespace LobbyReactions.UI
             {
                 string path = ResolveInstalledPath(fonts, FallbackOsFonts[i]);
                 if (path == null) continue;
-                UnityEngine.Font fallbackOs = new UnityEngine.Font();
-                try { UnityEngine.Font.Internal_CreateFontFromPath(fallbackOs, path); }
+                UnityEngine.Font osFont = new UnityEngine.Font();
+                try { UnityEngine.Font.Internal_CreateFontFromPath(osFont, path); }
                 catch (Exception e)
                 {
                     Plugin.Logger.LogInfo("Internal_CreateFontFromPath threw for " + path + ": " + e.Message);
-                    UnityEngine.Object.Destroy(fallbackOs);
+                    UnityEngine.Object.Destroy(osFont);
                     continue;
                 }
-                TMP_FontAsset fallback = TMP_FontAsset.CreateFontAsset(fallbackOs);
+                TMP_FontAsset fallback = TMP_FontAsset.CreateFontAsset(osFont);
                 if (fallback == null)
                 {
                     Plugin.Logger.LogInfo("CreateFontAsset returned null: " + path);
-                    UnityEngine.Object.Destroy(fallbackOs);
+                    UnityEngine.Object.Destroy(osFont);
                     continue;
                 }
                 // Hidden and never saved; the name is the one other mods look for.
@@ -193,7 +193,7 @@ namespace LobbyReactions.UI
                 {
                     Plugin.Logger.LogInfo("OS font missing Cyrillic characters [" + missing + "]: " + path);
                     UnityEngine.Object.Destroy(fallback);
-                    UnityEngine.Object.Destroy(fallbackOs);
+                    UnityEngine.Object.Destroy(osFont);
                     continue;
                 }
                 ClampFace(fallback);
@@ -202,7 +202,7 @@ namespace LobbyReactions.UI
                     Plugin.Logger.LogInfo("Could not reach TMP_Settings.fallbackFontAssets - "
                                         + "Cyrillic stays unavailable: " + path);
                     UnityEngine.Object.Destroy(fallback);
-                    UnityEngine.Object.Destroy(fallbackOs);
+                    UnityEngine.Object.Destroy(osFont);
                 }
                 else
                 {
@@ -299,19 +299,19 @@ namespace LobbyReactions.UI
         private static string ResolveInstalledPath(string[] paths, string wanted)
         {
             string compact = wanted.Replace(" ", "");
-            string againstGenericPath = null;
+            string partialMatch = null;
             foreach (string p in paths)
             {
                 string basename = Path.GetFileNameWithoutExtension(p).Replace(" ", "");
                 if (string.Equals(basename, compact, StringComparison.OrdinalIgnoreCase)) return p;
                 // A substring match wins only when no basename matches exactly.
-                if (againstGenericPath == null
+                if (partialMatch == null
                     && basename.IndexOf(compact, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    againstGenericPath = p;
+                    partialMatch = p;
                 }
             }
-            return againstGenericPath;
+            return partialMatch;
         }
     }
 }

@@ -542,8 +542,8 @@ namespace LobbyReactions.UI
         // A shake in rotation and position, with an impact jolt beside it.
         private static Move[] Quake(float at, float shake, float shakeHold, float impact, float impactHold)
         {
-            const float baseValue = 10f, loop = 30f;
-            float sh = shakeHold + shake / baseValue, im = impactHold + impact / loop;
+            const float shakePerSecond = 10f, impactPerSecond = 30f;
+            float sh = shakeHold + shake / shakePerSecond, im = impactHold + impact / impactPerSecond;
             return new[]
             {
                 M(Channel.Rotation, at, sh, .5f * shake, Shape.Shake, 6f),

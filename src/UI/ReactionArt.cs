@@ -118,8 +118,8 @@ internal static class ReactionArt
             ["tiny"] = (1, 1),
             ["shh"] = (1, 1)
         };
-    internal static readonly IReadOnlyDictionary<string, (int, int, int, int)> ArtBounds =
-        new Dictionary<string, (int, int, int, int)>(StringComparer.Ordinal)
+    internal static readonly IReadOnlyDictionary<string, (int Left, int Top, int Right, int Bottom)> ArtBounds =
+        new Dictionary<string, (int Left, int Top, int Right, int Bottom)>(StringComparer.Ordinal)
         {
             ["loot"] = (2, 5, 318, 315),
             ["fire"] = (59, 2, 260, 318),

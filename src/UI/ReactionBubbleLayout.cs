@@ -83,13 +83,13 @@ internal static class ReactionBubbleLayout
     internal static bool TryArtExtent(string code, out ReactionAnimCore.Extent art)
     {
         art = default;
-        if (code == null || !ReactionArt.ArtBounds.TryGetValue(code, out var c)) return false;
+        if (code == null || !ReactionArt.ArtBounds.TryGetValue(code, out var bounds)) return false;
 
         float r = 0.875f, half = 160f; // the art's true span about its centre
 
         art = new ReactionAnimCore.Extent(
-            (half - c.Item1) * r, (c.Item3 - half) * r,
-            (half - c.Item2) * r, (c.Item4 - half) * r);
+            (half - bounds.Left) * r, (bounds.Right - half) * r,
+            (half - bounds.Top) * r, (bounds.Bottom - half) * r);
         return true;
     }
 
@@ -303,26 +303,26 @@ internal static class ReactionBubbleLayout
         Directions(mesh, n, tipFirst);
         Clearance(mesh, n, mouth >= 0);
 
-        var out_x = mesh.OutX; var out_y = mesh.OutY;
-        var dir_x = mesh.DirX; var dir_y = mesh.DirY;
-        var rOut = mesh.ReachOut; var rInn = mesh.ReachIn; var clear = mesh.Clear;
-        var body2 = Drawn(body);
+        var outX = mesh.OutX; var outY = mesh.OutY;
+        var dirX = mesh.DirX; var dirY = mesh.DirY;
+        var reachOut = mesh.ReachOut; var reachIn = mesh.ReachIn; var clear = mesh.Clear;
+        var drawn = Drawn(body);
         int lastOpen = mouth < 0 ? n - 1 : mouth;
 
         // 1. The shadow: from the keyline's outer edge out along the cast, kept within the drawn ink.
         int firstInk = mesh.VertexCount;
         for (int i = 0; i < n; i++)
         {
-            float dx = dir_x[i], dy = dir_y[i];
-            float t1 = Math.Min(rOut[i] * Keyline, clear[i]);
-            float tu = Math.Min(rOut[i], MitreSharp);
+            float dx = dirX[i], dy = dirY[i];
+            float t1 = Math.Min(reachOut[i] * Keyline, clear[i]);
+            float tu = Math.Min(reachOut[i], MitreSharp);
             float along = ShadowDx * dx + ShadowDy * dy + ShadowSoftness / 2f;
-            float room = i <= lastOpen ? Math.Min(clear[i], Room(out_x[i], out_y[i], dx, dy, body2)) : clear[i];
+            float room = i <= lastOpen ? Math.Min(clear[i], Room(outX[i], outY[i], dx, dy, drawn)) : clear[i];
             float t2u = Math.Max(t1, Math.Min(t1 + tu * Math.Max(0f, along - ShadowSoftness), room));
             float t2d = Math.Max(t1, Math.Min(t1 + tu * Math.Max(0f, along), room));
-            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, ShadowAlpha * Clamp01(along / ShadowSoftness), BubbleMesh.ShadowLayer);
-            AddVertex(mesh, out_x[i] + dx * t2u, out_y[i] + dy * t2u, InkRgb, ShadowAlpha * Clamp01((along - (t2u - t1) / tu) / ShadowSoftness), BubbleMesh.ShadowLayer);
-            AddVertex(mesh, out_x[i] + dx * t2d, out_y[i] + dy * t2d, InkRgb, 0f, BubbleMesh.ShadowLayer);
+            AddVertex(mesh, outX[i] + dx * t1, outY[i] + dy * t1, InkRgb, ShadowAlpha * Clamp01(along / ShadowSoftness), BubbleMesh.ShadowLayer);
+            AddVertex(mesh, outX[i] + dx * t2u, outY[i] + dy * t2u, InkRgb, ShadowAlpha * Clamp01((along - (t2u - t1) / tu) / ShadowSoftness), BubbleMesh.ShadowLayer);
+            AddVertex(mesh, outX[i] + dx * t2d, outY[i] + dy * t2d, InkRgb, 0f, BubbleMesh.ShadowLayer);
         }
         Bands(mesh, firstInk, n, 3);
 
@@ -330,13 +330,13 @@ internal static class ReactionBubbleLayout
         firstInk = mesh.VertexCount;
         for (int i = 0; i < n; i++)
         {
-            float dx = dir_x[i], dy = dir_y[i];
-            float t1 = Math.Min(rOut[i] * Keyline, clear[i]);
-            float fade = Math.Min(rOut[i] * (Keyline + EdgeFeather), clear[i]);
-            AddVertex(mesh, out_x[i] - dx * rInn[i] * EdgeFeather, out_y[i] - dy * rInn[i] * EdgeFeather, InkRgb, 0f, BubbleMesh.InkLayer);
-            AddVertex(mesh, out_x[i], out_y[i], InkRgb, 1f, BubbleMesh.InkLayer);
-            AddVertex(mesh, out_x[i] + dx * t1, out_y[i] + dy * t1, InkRgb, 1f, BubbleMesh.InkLayer);
-            AddVertex(mesh, out_x[i] + dx * fade, out_y[i] + dy * fade, InkRgb, 0f, BubbleMesh.InkLayer);
+            float dx = dirX[i], dy = dirY[i];
+            float t1 = Math.Min(reachOut[i] * Keyline, clear[i]);
+            float fade = Math.Min(reachOut[i] * (Keyline + EdgeFeather), clear[i]);
+            AddVertex(mesh, outX[i] - dx * reachIn[i] * EdgeFeather, outY[i] - dy * reachIn[i] * EdgeFeather, InkRgb, 0f, BubbleMesh.InkLayer);
+            AddVertex(mesh, outX[i], outY[i], InkRgb, 1f, BubbleMesh.InkLayer);
+            AddVertex(mesh, outX[i] + dx * t1, outY[i] + dy * t1, InkRgb, 1f, BubbleMesh.InkLayer);
+            AddVertex(mesh, outX[i] + dx * fade, outY[i] + dy * fade, InkRgb, 0f, BubbleMesh.InkLayer);
         }
         Bands(mesh, firstInk, n, 4);
 
@@ -344,9 +344,9 @@ internal static class ReactionBubbleLayout
         int firstFill = mesh.VertexCount;
         for (int i = 0; i < n; i++)
         {
-            float t = Math.Min(rOut[i] * EdgeFeather, clear[i]);
-            AddVertex(mesh, out_x[i], out_y[i], FillRgb, FillAlpha, BubbleMesh.FillLayer);
-            AddVertex(mesh, out_x[i] + dir_x[i] * t, out_y[i] + dir_y[i] * t, FillRgb, 0f, BubbleMesh.FillLayer);
+            float t = Math.Min(reachOut[i] * EdgeFeather, clear[i]);
+            AddVertex(mesh, outX[i], outY[i], FillRgb, FillAlpha, BubbleMesh.FillLayer);
+            AddVertex(mesh, outX[i] + dirX[i] * t, outY[i] + dirY[i] * t, FillRgb, 0f, BubbleMesh.FillLayer);
         }
         Bands(mesh, firstFill, n, 2);
         int center = AddVertex(mesh, (left + right) / 2f, (down + up) / 2f, FillRgb, FillAlpha, BubbleMesh.FillLayer);
@@ -363,10 +363,10 @@ internal static class ReactionBubbleLayout
             int last = tipFirst + 8 + TailSteps;
             for (int i = 0; i < TailSteps; i++)
             {
-                int ian = firstFill + 2 * (mouth + i), iat = firstFill + 2 * (mouth + i + 1);
-                int ian2 = firstFill + 2 * ((last - i) % n), iat2 = firstFill + 2 * ((last - i - 1) % n);
-                AddTriangle(mesh, ian, iat, iat2);
-                AddTriangle(mesh, ian, iat2, ian2);
+                int near = firstFill + 2 * (mouth + i), nearNext = firstFill + 2 * (mouth + i + 1);
+                int far = firstFill + 2 * ((last - i) % n), farNext = firstFill + 2 * ((last - i - 1) % n);
+                AddTriangle(mesh, near, nearNext, farNext);
+                AddTriangle(mesh, near, farNext, far);
             }
         }
     }

@@ -895,20 +895,20 @@ namespace LobbyReactions.UI
             }
 
             string code = hubCode;
-            int column = 1;
-            int row = 0;
-            if (ReactionTextures.TryFlipbook(code, out int[] frames, out float fps, out bool pingPong)
+            int phase = 1;
+            int index = 0;
+            if (ReactionTextures.TryFlipbook(code, out int[] frames, out float fps, out bool momentOnce)
                 && frames[1] > 1)
             {
-                row = ReactionAnimCore.FrameIndex(now - hubSince, frames[1],
-                    ReactionAnimCore.MomentRate(frames[1], fps, pingPong));
+                index = ReactionAnimCore.FrameIndex(now - hubSince, frames[1],
+                    ReactionAnimCore.MomentRate(frames[1], fps, momentOnce));
             }
             else
             {
-                (column, row) = ReactionTextures.IconFrame(code);
+                (phase, index) = ReactionTextures.IconFrame(code);
             }
 
-            Texture2D sheet = ReactionTextures.FrameToDraw(code, column, row);
+            Texture2D sheet = ReactionTextures.FrameToDraw(code, phase, index);
             hubImage.texture = sheet;
             hubImage.enabled = sheet != null;
         }

@@ -43,8 +43,8 @@ internal static class ShowCommand
 	{
 		var sender = (int)args[0];
 		var id = Wire.NormalizeCode(args[1] as string);
-		var authors = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
-		if (!WireClient.Session.TakesShow(sender, authors is not null, WireClient.LocalActor, WireClient.MasterActor, id))
+		var player = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
+		if (!WireClient.Session.TakesShow(sender, player is not null, WireClient.LocalActor, WireClient.MasterActor, id))
 		{
 			return;
 		}

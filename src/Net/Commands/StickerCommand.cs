@@ -37,13 +37,13 @@ internal static class StickerCommand
 			return;
 		}
 		var id = Wire.NormalizeCode(args[0] as string);
-		var authors = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
+		var player = PhotonNetwork.CurrentRoom?.GetPlayer(sender);
 		var mode = session.ModeFor(isMaster, ModeCommand.HostMode, WireClient.MasterActor);
-		var senderIsMaster = authors != null && authors.IsMasterClient;
+		var senderIsMaster = player != null && player.IsMasterClient;
 		var senderIsMod = mode == ReactionsMode.HostAndModerators
 			&& !senderIsMaster
 			&& (isMaster ? SharePermissionsBridge.IsModeratorActor(sender) : session.HeardModerator(sender));
-		if (!session.TakeSticker(sender, authors != null, WireClient.LocalActor, mode, senderIsMaster,
+		if (!session.TakeSticker(sender, player != null, WireClient.LocalActor, mode, senderIsMaster,
 			senderIsMod, id, WireClient.Now))
 		{
 			return;
