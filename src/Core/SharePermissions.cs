@@ -33,10 +33,10 @@ namespace LobbyReactions.Core
 
         internal static SharePermissionsApiBinding Bind(Type api, out string missing)
         {
-            missing = "IsModeratorActor";
+            missing = BridgeRules.IsModeratorActorMember;
             try
             {
-                MethodInfo isModeratorActor = api.GetMethod("IsModeratorActor",
+                MethodInfo isModeratorActor = api.GetMethod(BridgeRules.IsModeratorActorMember,
                     BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(int) }, null);
                 if (isModeratorActor == null || isModeratorActor.ReturnType != typeof(bool))
                 {
@@ -46,24 +46,24 @@ namespace LobbyReactions.Core
                 Func<int, bool> isModeratorDelegate = (Func<int, bool>)Delegate.CreateDelegate(
                     typeof(Func<int, bool>), isModeratorActor);
 
-                missing = "LocalIsModerator";
-                Func<bool> localIsModerator = Getter<bool>(api, "LocalIsModerator");
+                missing = BridgeRules.LocalIsModeratorMember;
+                Func<bool> localIsModerator = Getter<bool>(api, BridgeRules.LocalIsModeratorMember);
                 if (localIsModerator == null) { return null; }
 
-                missing = "UiLanguage";
-                Func<string> uiLanguage = Getter<string>(api, "UiLanguage");
+                missing = BridgeRules.UiLanguageMember;
+                Func<string> uiLanguage = Getter<string>(api, BridgeRules.UiLanguageMember);
                 if (uiLanguage == null) { return null; }
 
                 // The KeyCode overload: SharePermissions knows every shortcut it has taken, so the decision
                 // whether a key collides belongs there.
-                missing = "IsHotkeyTaken";
+                missing = BridgeRules.IsHotkeyTakenMember;
                 MethodInfo isHotkeyTakenMethod = null;
                 foreach (MethodInfo candidate in api.GetMethods(BindingFlags.Public | BindingFlags.Static))
                 {
-                    if (candidate.Name != "IsHotkeyTaken" || candidate.ReturnType != typeof(bool)) { continue; }
+                    if (candidate.Name != BridgeRules.IsHotkeyTakenMember || candidate.ReturnType != typeof(bool)) { continue; }
                     ParameterInfo[] parameters = candidate.GetParameters();
                     if (parameters.Length != 1 || !parameters[0].ParameterType.IsEnum) { continue; }
-                    if (parameters[0].ParameterType.FullName != "UnityEngine.KeyCode") { continue; }
+                    if (parameters[0].ParameterType.FullName != BridgeRules.KeyCodeTypeName) { continue; }
                     isHotkeyTakenMethod = candidate;
                     break;
                 }
@@ -115,7 +115,7 @@ namespace LobbyReactions.Core
             }
             catch (Exception ex)
             {
-                Fail("IsModeratorActor", ex);
+                Fail(BridgeRules.IsModeratorActorMember, ex);
                 return false;
             }
         }
@@ -129,7 +129,7 @@ namespace LobbyReactions.Core
             }
             catch (Exception ex)
             {
-                Fail("LocalIsModerator", ex);
+                Fail(BridgeRules.LocalIsModeratorMember, ex);
                 return false;
             }
         }
@@ -143,7 +143,7 @@ namespace LobbyReactions.Core
             }
             catch (Exception ex)
             {
-                Fail("UiLanguage", ex);
+                Fail(BridgeRules.UiLanguageMember, ex);
                 return "";
             }
         }
@@ -158,7 +158,7 @@ namespace LobbyReactions.Core
             }
             catch (Exception ex)
             {
-                Fail("IsHotkeyTaken", ex);
+                Fail(BridgeRules.IsHotkeyTakenMember, ex);
                 return false;
             }
         }

@@ -55,10 +55,7 @@ namespace LobbyReactions.Patches
             return !ReactionWheel.BlocksMenu;
         }
     }
-}
 
-namespace LobbyReactions.Patches
-{
     // The menu's profile button goes behind the same shared gate
     // (ReactionWheel.BlocksMenu).
     [HarmonyPatch(typeof(SteamManager), "OpenProfile")]
