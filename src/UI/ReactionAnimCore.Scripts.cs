@@ -566,14 +566,14 @@ namespace LobbyReactions.UI
                 Spread = 70, SpeedMin = 240, SpeedMax = 340, Gravity = 1100, Spin = 540,
                 LifeMin = .6f, LifeMax = .75f, Size = 36, ScaleEnd = .8f
             };
-            float Ha(int beat) => .55f + beat / 4.55f;
+            float Ha(int beat) => Hit + beat / 4.55f;
             Emitter Tears(float at) => new Emitter
             {
                 Sprite = Sprite.Droplet, Count = 2, SpawnStart = at, SpawnLength = 0, OriginX = 70, OriginY = 100,
                 Spread = 140, SpeedMin = 200, SpeedMax = 280, Gravity = 900,
                 LifeMin = .5f, LifeMax = .7f, Size = 26, Tint = 0xBFE9FF
             };
-            float Word(int word) => .55f + word / 2.5f;
+            float Word(int word) => Hit + word / 2.5f;
             Move[] Drop(float at) => new[]
             {
                 M(Channel.Y, at, .3f, 6f, Shape.UiSpring, 10f),
@@ -587,7 +587,7 @@ namespace LobbyReactions.UI
                 Angle = 180, Spread = 50, SpeedMin = 60, SpeedMax = 140, Gravity = 700, Spin = 360,
                 LifeMin = .6f, LifeMax = .8f, Size = 40, ScaleEnd = .7f
             };
-            float Stomp(int beat) => .55f + beat / 4.55f;
+            float Stomp(int beat) => Hit + beat / 4.55f;
             Emitter Strain(float at, float x, float y, int count) => new Emitter
             {
                 Sprite = Sprite.Droplet, Count = count, SpawnStart = at, SpawnLength = .1f, OriginX = x, OriginY = y,
@@ -742,7 +742,7 @@ namespace LobbyReactions.UI
             {
                 new Emitter
                 {
-                    Sprite = Sprite.Sparkle, Count = 3, SpawnStart = .55f, SpawnLength = .3f, OriginX = -10, OriginY = 30,
+                    Sprite = Sprite.Sparkle, Count = 3, SpawnStart = Hit, SpawnLength = .3f, OriginX = -10, OriginY = 30,
                     Spread = 360, SpeedMin = 30, SpeedMax = 70, Gravity = 0, Spin = 90, LifeMin = .3f, LifeMax = .4f, Size = 30, ScaleStart = .4f, ScaleEnd = 1
                 },
                 new Emitter
@@ -780,7 +780,7 @@ namespace LobbyReactions.UI
             float scream = .67f;
             Add("angry", Cat(
                 Quake(.383f, 3f, .42f, 3f, .1f),
-                Quake(.55f, 3f, .6f, 2f, .1f),
+                Quake(Hit, 3f, .6f, 2f, .1f),
                 Quake(1.2f, 3f, .5f, 2f, .1f),
                 new[]
                 {
@@ -967,7 +967,7 @@ namespace LobbyReactions.UI
             {
                 new Emitter
                 {
-                    Sprite = Sprite.Dust, Count = 6, SpawnStart = .55f, SpawnLength = .06f, OriginX = 65, OriginY = -115,
+                    Sprite = Sprite.Dust, Count = 6, SpawnStart = Hit, SpawnLength = .06f, OriginX = 65, OriginY = -115,
                     Spread = 170, SpeedMin = 120, SpeedMax = 220, Gravity = -30, Spin = 90,
                     LifeMin = .45f, LifeMax = .6f, Size = 42, ScaleStart = .5f, ScaleEnd = 1.2f
                 }

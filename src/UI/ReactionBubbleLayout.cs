@@ -113,7 +113,7 @@ internal static class ReactionBubbleLayout
         float left = float.MinValue, right = float.MinValue;
         float up = float.MinValue, down = float.MinValue;
 
-        for (int i = (int)Math.Round(0.35f * Fps), to = (int)Math.Round(2.6f * Fps); i <= to; i++)
+        for (int i = (int)Math.Round(ReactionAnimCore.LaunchEnd * Fps), to = (int)Math.Round(ReactionAnimCore.SettleEnd * Fps); i <= to; i++)
         {
             ReactionAnimCore.EvaluateMotion(s, i / Fps, frame);
             if (frame.Flight != 1f) continue;
@@ -150,7 +150,7 @@ internal static class ReactionBubbleLayout
         var reach = s.Reach;
         var room = new ReactionAnimCore.Extent(Math.Max(reach.Left, drawn.Left),
             Math.Max(reach.Right, drawn.Right), Math.Max(reach.Up, drawn.Up), Math.Max(reach.Down, drawn.Down));
-        return new Bubble(body, room, Math.Max(190f, HeadClear + body.Left));
+        return new Bubble(body, room, Math.Max(ReactionAnimCore.AnchorDx, HeadClear + body.Left));
     }
 
     /// <summary>The body's ink at rest: its keyline and its cast shadow, out from it.</summary>
