@@ -838,7 +838,8 @@ namespace LobbyReactions.UI
                 if (brightness != glyphFlash[button])
                 {
                     glyphFlash[button] = brightness;
-                    glyphs[button].RoleColors[(int)ShapeRole.Accent] = Rgb(ReactionWheelLayout.Mix(ReactionWheelLayout.GlyphRgb, ReactionWheelLayout.ClickRgb, brightness));
+                    glyphs[button].RoleColors[(int)ShapeRole.Accent] = Rgb(ReactionWheelLayout.Mix(
+                        ReactionWheelLayout.GlyphRgb, ReactionWheelLayout.ClickRgb, brightness));
                     glyphs[button].SetVerticesDirty();
                 }
             }
